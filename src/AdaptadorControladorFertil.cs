@@ -5,6 +5,10 @@ using Solribex.Maquina.Controladores.Mensagens.Fertil.Eventos;
 using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilNenhum;
 using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilMotorHidraulico;
 using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilMotorEletrico;
+using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilMotorHidraulicoDoisProdutos;
+using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilMotorHidraulicoTresProdutos;
+using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilIsoBus;
+using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilSimulado;
 using ComandoFertil = Solribex.Maquina.Controladores.Modelo.AgregadoControladoresEspecificos.ComandoFertil;
 
 namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil;
@@ -211,4 +215,77 @@ public static class AdaptadorControladorFertil
             voltas,
             dado.Secao);
     }
+
+    /// <summary>
+    /// Criando Dado Fertil, Fertil Motor Hidraulico Dois Produtos
+    /// </summary>
+    /// <param name="comando"></param>
+    /// <returns></returns>
+    public static ComandoFertilMotorHidraulicoDoisProdutos
+        CriarDadoFertilMotorHidraulicoDoisProdutos(this ComandoFertil comando) =>
+        comando.TaxaVariada ?
+            new ComandoFertilMotorHidraulicoDoisProdutos(CriarDado(comando.TaxaVariadaColunaP1)) :
+            new ComandoFertilMotorHidraulicoDoisProdutos(comando.DoseProduto1);
+
+    /// <summary>
+    /// Criando Dado Fertil, Fertil Motor Hidraulico Tres Produtos
+    /// </summary>
+    /// <param name="comando"></param>
+    /// <returns></returns>
+    public static ComandoFertilMotorHidraulicoTresProdutos
+        CriarDadoFertilMotorHidraulicoTresProdutos(this ComandoFertil comando) =>
+        comando.TaxaVariada ?
+            new ComandoFertilMotorHidraulicoTresProdutos(CriarDado(comando.TaxaVariadaColunaP1)) :
+            new ComandoFertilMotorHidraulicoTresProdutos(comando.DoseProduto1);
+
+    /// <summary>
+    /// Criando Dado Fertil, Fertil IsoBus
+    /// </summary>
+    /// <param name="comando"></param>
+    /// <returns></returns>
+    public static ComandoFertilIsoBus
+        CriarDadoFertilIsoBus(this ComandoFertil comando) =>
+        comando.TaxaVariada ?
+            new ComandoFertilIsoBus(CriarDado(comando.TaxaVariadaColunaP1)) :
+            new ComandoFertilIsoBus(comando.DoseProduto1);
+
+    /// <summary>
+    /// Conversor de Dado para Modelo: a rotação do pedido sobre a dose ou taxa variada do comando atual
+    /// </summary>
+    /// <param name="comando"></param>
+    /// <param name="dado"></param>
+    /// <returns></returns>
+    public static ComandoFertil
+        CriarModelo(this ComandoFertilRPM comando, ComandoFertilDoseProduto1 dado) =>
+        (dado.TaxaVariada ?
+            new ComandoFertil(CriarModelo(dado.TaxaVariadaColunaP1)) :
+            new ComandoFertil(dado.DoseProduto1)) with { Rpm = comando.Rpm };
+
+    /// <summary>
+    /// Conversor de Dado para Modelo: a taxa variada do mapa, mantendo a dose do comando atual
+    /// </summary>
+    /// <param name="comando"></param>
+    /// <param name="dado"></param>
+    /// <returns></returns>
+    public static ComandoFertil
+        CriarModelo(this ComandoFertilImportShapeMap comando, ComandoFertilDoseProduto1 dado) =>
+        new ComandoFertil(CriarModelo(comando.TaxaVariadaColunaP1)) with { DoseProduto1 = dado.DoseProduto1 };
+
+    /// <summary>
+    /// Conversor de Dado para Modelo, Simulado
+    /// </summary>
+    /// <param name="dado"></param>
+    /// <returns></returns>
+    public static ComandoFertil
+        CriarModelo(this ComandoFertilSimulado dado) =>
+        ComandoFertil.VelocidadeSimulada((int)dado.VelocidadeSimulada.Value, dado.DoseProduto1, 0, 0);
+
+    /// <summary>
+    /// Conversor de Dado para Modelo, Simulado Dose Real
+    /// </summary>
+    /// <param name="dado"></param>
+    /// <returns></returns>
+    public static ComandoFertil
+        CriarModelo(this ComandoFertilSimuladoDoseReal dado) =>
+        new(dado.DoseProduto1);
 }

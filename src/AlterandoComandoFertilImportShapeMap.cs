@@ -50,7 +50,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
             switch (request.Comando.IdentidadeTipoControlador) {
                 case IdentidadeTipoControladorFertil.Motoredutor:
                     {
-                        ComandoFertilMotorEletrico dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
+                        ComandoFertilMotorPosicional dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
                         modelo = AdaptadorControladorFertil.CriarModelo(request.Comando, dado);
                         break;
                     }
@@ -77,19 +77,19 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
                 // own.
                 case IdentidadeTipoControladorFertil.MotoredutorDuoProduto:
                     {
-                        ComandoFertilMotorEletrico dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
+                        ComandoFertilMotorPosicional dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
                         modelo = AdaptadorControladorFertil.CriarModelo(request.Comando, dado);
                         break;
                     }
                 case IdentidadeTipoControladorFertil.MotoredutorTripleProduto:
                     {
-                        ComandoFertilMotorEletrico dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
+                        ComandoFertilMotorPosicional dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
                         modelo = AdaptadorControladorFertil.CriarModelo(request.Comando, dado);
                         break;
                     }
                 case IdentidadeTipoControladorFertil.MotoredutorTriploProdutoComElevador:
                     {
-                        ComandoFertilMotorEletrico dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
+                        ComandoFertilMotorPosicional dado = AdaptadorControladorFertil.CriarDadoFertilMotorEletrico(controlador.Comando.Comando);
                         modelo = AdaptadorControladorFertil.CriarModelo(request.Comando, dado);
                         break;
                     }

@@ -34,7 +34,7 @@ internal sealed class AlterandoComandoFertilVelocidadeSimulada : CommandHandler<
         if (controlador == null) return AvisosControlador.ControladorForaDoMercado;
         // A controller with Status set accepts changes only while its current command is of type
         // Comando; otherwise it is reported as being in reading.
-        if (controlador.Status) if (controlador.Comando.Comando.TipoComando != EnumTipoComando.Comando) return AvisosControlador.ControladorEmLeitura;
+        if (controlador.Status) if (controlador.Comando.Comando.TipoComando != TipoComandoFertil.Normal) return AvisosControlador.ControladorEmLeitura;
         var ret = await this.servicoControlador.AlterarComando(request.IdentidadeDispositivoControlando, AdaptadorControladorFertil.CriarModelo(request), cancellationToken).NoSync();
         // The event is published only on a correct change; any other result is still turned into a
         // warning and returned.
@@ -62,7 +62,7 @@ internal sealed class AlterandoComandoFertilVolume : CommandHandler<ComandoFerti
         if (request.IdentidadeDispositivoControlando.IdentidadeTipoControlador.IdentidadeTipoAplicacao != FabricaIdentidadeTipoAplicacao.Fertil) return AvisosControlador.ComandoInvalido;
         var controlador = await this.servicoControlador.Repositorio.Restaurar(request.IdentidadeDispositivoControlando, cancellationToken).NoSync();
         if (controlador == null) return AvisosControlador.ControladorForaDoMercado;
-        if (controlador.Status) if (controlador.Comando.Comando.TipoComando != EnumTipoComando.Comando) return AvisosControlador.ControladorEmLeitura;
+        if (controlador.Status) if (controlador.Comando.Comando.TipoComando != TipoComandoFertil.Normal) return AvisosControlador.ControladorEmLeitura;
 
         // Product one is the default calibration; only Dois and Tres replace it.
         var calib = controlador.DispositivoControlando.Parametros.CalibracaoProdutoUm;

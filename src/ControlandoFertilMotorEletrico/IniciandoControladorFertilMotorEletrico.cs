@@ -108,7 +108,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
         DomainEvent eventoControlador = await repositorioControlador.Inicializar(request.Solicitante,
             dispositivoControlando, request.SessaoDoDispositivo,
             fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
-            inicializado, true, true, new Minute(5), new Second(1), false,
+            new Millisecond(100), inicializado, true, true, new Minute(5), new Second(1), false,
             new Metre(0),
             new Millisecond(0), false, false, 1, cancellationToken).NoSync();
 

@@ -40,7 +40,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
 {
     const IdentidadeTipoControladorFertil IdentidadeTipoControlador = IdentidadeTipoControladorFertil.MotorPosicional; 
 
-    public override async Task<AvisosFertilMotorPosicional> Handle(IniciarControlador<AvisosFertilMotorPosicional> request, EventPublisher eventPublisher, CancellationToken cancellationToken)
+    public async Task<AvisosFertilMotorPosicional> Handle(IniciarControlador<AvisosFertilMotorPosicional> request, EventPublisher eventPublisher, CancellationToken cancellationToken)
     {
         Result<DispositivoControlando<ParametroTipoAplicacaoFertil>, AvisosDispositivoControlando> cstDispositivoControlando = await RepositorioDispositivoControlandoFertil.Obter(bus, request.Solicitante, request.IdentidadeDispositivo, IdentidadeTipoControlador, cancellationToken).NoSync();
         if (!cstDispositivoControlando.TryGetValue(out DispositivoControlando<ParametroTipoAplicacaoFertil>? dispositivoControlando, out var aviso))
@@ -53,7 +53,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
                 return (AvisosFertilMotorPosicional)avisoAplicacao;
 
             // A newly created controlling device starts with a width of 3 metres.
-            cstDispositivoControlando = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(bus, request.Solicitante, request.IdentidadeDispositivo, IdentidadeTipoControlador, new Metre(3.0), cancellationToken).NoSync();
+            cstDispositivoControlando = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(bus, request.Solicitante, request.IdentidadeDispositivo, IdentidadeTipoControlador, new Metre[] { new Metre(3.0) }, cancellationToken).NoSync();
             if (!cstDispositivoControlando.TryGetValue(out dispositivoControlando, out aviso))
                 return (AvisosFertilMotorPosicional)aviso;
         }

@@ -32,7 +32,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
         /// save addresses a different record.
         /// </summary>
         private const IdentidadeTipoControladorFertil IdentidadeTipoControlador =
-            IdentidadeTipoControladorFertil.ReagenteMotorEletrico;
+            IdentidadeTipoControladorFertil.Simulado;
 
         private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador;
 

@@ -32,7 +32,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
         /// stored controller both loading and saving address.
         /// </summary>
         private const IdentidadeTipoControladorFertil IdentidadeTipoControlador =
-            IdentidadeTipoControladorFertil.ReagenteMotorEletrico;
+            IdentidadeTipoControladorFertil.Simulado;
 
         private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador;
 

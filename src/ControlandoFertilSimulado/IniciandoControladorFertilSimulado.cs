@@ -5,6 +5,7 @@ using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Modelo;
 using Solribex.Mathematics.Model.Dimensions;
 using Solribex.Mathematics.Model.Dimensions.Length;
+using Solribex.Mathematics.Model.Dimensions.Time;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.DispositivosAplicando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.DispositivosControlando;
@@ -25,7 +26,7 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresA
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresProfundidade;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloFrequencia;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
+using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 using Solribex.Maquina.Mensagens.ModuloEmbarcado.Microcontroladores.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloFrequencia.ControladoresMotorEletrico.Dados;
@@ -86,7 +87,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
 
       const IdentidadeTipoControladorFertil IdentidadeTipoControlador = IdentidadeTipoControladorFertil.Simulado;
 
-      public async override Task<AvisosFertilSimulado> Handle(
+      public async Task<AvisosFertilSimulado> Handle(
          IniciarControlador<AvisosFertilSimulado> request,
          EventPublisher eventPublisher,
          CancellationToken cancellationToken)
@@ -186,6 +187,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             dispositivoControlando,
             request.SessaoDoDispositivo,
             fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
+            new Millisecond(100),
             configurouAutomaticamente,
             false,
             false,
@@ -194,8 +196,10 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             request.TelemetriaResumida,
             request.SobreAplicacao,
             request.TempoAcionamento,
-            cancellationToken,
-            proximo: true).NoSync();
+            false,
+            false,
+            1,
+            cancellationToken).NoSync();
 
          return AdaptadorControlador.CriarAvisosControlador(domainEvent);
       }

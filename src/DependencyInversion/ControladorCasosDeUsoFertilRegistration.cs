@@ -5,6 +5,8 @@ using Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMotorHid
 using Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilNenhum;
 using Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMotorEletrico;
 using Solribex.Maquina.Controladores.CasosDeUso.Fertil.ComandoFertilEspecifico;
+using Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimulado;
+using Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControladorFertilIsoBus;
 
 namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.DependencyInversion;
 
@@ -28,6 +30,8 @@ public sealed class ControladorCasosDeUsoFertilRegistration : ImmutableContainer
         yield return CreateTransient<IniciandoControladorFertilMotorPosicional>();
         yield return CreateTransient<IniciandoControladorFertilMotorHidraulico>();
         yield return CreateTransient<IniciandoControladorFertilNenhum>();
+        yield return CreateTransient<IniciandoControladorFertilMotorEletrico>();
+        yield return CreateTransient<IniciandoControladorFertilSimulado>();
 
         yield return CreateTransient<AlterandoComandoFertilMotorPosicional>();
         yield return CreateTransient<AlterandoComandoFertilMotorHidraulico>();
@@ -38,10 +42,15 @@ public sealed class ControladorCasosDeUsoFertilRegistration : ImmutableContainer
         yield return CreateTransient<AlterandoComandoFertilTestRpm>();
         yield return CreateTransient<AlterandoComandoFertilVelocidadeSimulada>();
         yield return CreateTransient<AlterandoComandoFertilCapacidadeDoTanque>();
+        yield return CreateTransient<AlterandoComandoFertilRpm>();
+        yield return CreateTransient<AlterandoComandoFertilImportShapeMap>();
+        yield return CreateTransient<AlterandoComandoFertilSimulado>();
+        yield return CreateTransient<AlterandoComandoFertilSimuladoDoseReal>();
 
         yield return CreateTransient<ObtendoComandoFertilMotorPosicional>();
         yield return CreateTransient<ObtendoComandoFertilMotorHidraulico>();
         yield return CreateTransient<ObtendoComandoFertilNenhum>();
+        yield return CreateTransient<ObtendoComandoFertilIsoBus>();
         // The dose table query is registered alongside the command getters, which follow the same
         // transient lifetime.
         yield return CreateTransient<ObtendoTabelaDoseMinimaMaxima>();
