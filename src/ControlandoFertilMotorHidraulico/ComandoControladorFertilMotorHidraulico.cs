@@ -1,0 +1,16 @@
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Alarmes;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Indicadores;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Sensores;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposAplicacao;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposControlador;
+using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilMotorHidraulico;
+using Solribex.Maquina.Controladores.Modelo.AgregadoControladores;
+using Solribex.Maquina.Controladores.Modelo.AgregadoControladoresEspecificos;
+
+namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMotorHidraulico;
+
+internal sealed class AlterandoComandoFertilMotorHidraulico(ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador)
+    : AlterandoComandoControladorFertil<ComandoFertilMotorHidraulico>(servicoControlador, IdentidadeTipoControladorFertil.FertilMotorHidraulico, AdaptadorControladorFertil.CriarModelo);
+
+internal sealed class ObtendoComandoFertilMotorHidraulico(RepositorioControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador)
+    : ObtendoComandoControladorFertil<ComandoFertilMotorHidraulico>(repositorioControlador, IdentidadeTipoControladorFertil.FertilMotorHidraulico, AdaptadorControladorFertil.CriarDadoFertilMotorHidraulico);

@@ -1,0 +1,16 @@
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Alarmes;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Indicadores;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Sensores;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposAplicacao;
+using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposControlador;
+using Solribex.Maquina.Controladores.Mensagens.Fertil.ControlandoFertilMotorEletrico;
+using Solribex.Maquina.Controladores.Modelo.AgregadoControladores;
+using Solribex.Maquina.Controladores.Modelo.AgregadoControladoresEspecificos;
+
+namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMotorPosicional;
+
+internal sealed class AlterandoComandoFertilMotorPosicional(ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador)
+    : AlterandoComandoControladorFertil<ComandoFertilMotorPosicional>(servicoControlador, IdentidadeTipoControladorFertil.MotorPosicional, AdaptadorControladorFertil.CriarModelo);
+
+internal sealed class ObtendoComandoFertilMotorPosicional(RepositorioControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador)
+    : ObtendoComandoControladorFertil<ComandoFertilMotorPosicional>(repositorioControlador, IdentidadeTipoControladorFertil.MotorPosicional, AdaptadorControladorFertil.CriarDadoFertilMotorEletrico);
