@@ -33,7 +33,7 @@ internal sealed class AlterandoComandoFertilVelocidadeSimulada : CommandHandler<
         // A missing controller is reported as out of market, not as an invalid command.
         if (controlador == null) return AvisosControlador.ControladorForaDoMercado;
         // A controller with Status set accepts changes only while its current command is of type
-        // Comando; otherwise it is reported as being in reading.
+        // Normal; otherwise it is reported as being in reading.
         if (controlador.Status) if (controlador.Comando.Comando.TipoComando != TipoComandoFertil.Normal) return AvisosControlador.ControladorEmLeitura;
         var ret = await this.servicoControlador.AlterarComando(request.IdentidadeDispositivoControlando, AdaptadorControladorFertil.CriarModelo(request), cancellationToken).NoSync();
         // The event is published only on a correct change; any other result is still turned into a
