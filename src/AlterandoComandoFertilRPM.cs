@@ -131,8 +131,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
                 cancellationToken).NoSync();
 
             // The event is only published when the save reports success. Any other result returns
-            // the same notice without an event, so callers cannot tell from the return value
-            // whether anything changed.
+            // the save's warning without an event.
             if (object.Equals(ret, AlteracaoRealizada.Corretamente))
             {
                 // The event carries the device identity read from the loaded controller, not the
@@ -141,7 +140,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
                 eventPublisher.Publish(evento);
             }
 
-            return AvisosControlador.NoticacoesControlador;
+            return object.Equals(ret, AlteracaoRealizada.Corretamente) ? AvisosControlador.NoticacoesControlador : ret.CriarAvisosControlador();
         }
     }
 }

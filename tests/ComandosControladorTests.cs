@@ -110,6 +110,10 @@ public class ComandosControladorTests
     public async Task Ajustes_do_simulado_substituem_o_comando_do_controlador_simulado()
     {
         var maquina = new Maquina();
+        Assert.Equal(AvisosControlador.SemDispositivoControlando,
+            await maquina.Bus.Send(new AlterarComandoControlador<ComandoFertilSimulado>(Dosador, new ComandoFertilSimulado(new KilometrePerHour(8), 100))));
+        Assert.Equal(AvisosControlador.SemDispositivoControlando,
+            await maquina.Bus.Send(new AlterarComandoControlador<ComandoFertilSimuladoDoseReal>(Dosador, new ComandoFertilSimuladoDoseReal(90))));
         await maquina.Iniciar<AvisosFertilSimulado>();
         var simulado = Identidade(IdentidadeTipoControladorFertil.Simulado);
 

@@ -99,11 +99,48 @@ public class IniciandoControladoresTests
 
         Assert.Equal(AvisosFertilMotorEletrico.Nenhum, await IniciarReconfigurando<AvisosFertilMotorEletrico>(maquina));
 
-        var configuracao = maquina.Tabela.Obter<ControladorMotorEletrico>(Componente(45))!.Configuracao;
-        Assert.Equal((7f, 4f, 0.5f, 8f), (configuracao.Proporcional, configuracao.Integral, configuracao.Derivativa, configuracao.PulsosPorVolta));
+        foreach (byte motor in new byte[] { 38, 39, 45 })
+        {
+            var configuracao = maquina.Tabela.Obter<ControladorMotorEletrico>(Componente(motor))!.Configuracao;
+            Assert.Equal((7f, 4f, 0.5f, 8f), (configuracao.Proporcional, configuracao.Integral, configuracao.Derivativa, configuracao.PulsosPorVolta));
+        }
         var registro = await maquina.Registro(IdentidadeTipoControladorFertil.ControladorFertilMotorEletrico);
         Assert.Equal(7f, registro.Parametros.ProporcionalP1);
         Assert.Equal(Componente(45), registro.Secoes[0].ComponenteTeorico0.IdentidadeComponente);
+    }
+
+    [Fact]
+    public async Task Eletrico_com_menos_de_tres_controladores_de_motor_ou_sem_secoes_inicia_configurado()
+    {
+        foreach (var secoes in new[] { 1, 0 })
+        {
+            var maquina = new Maquina();
+            await maquina.Cadastrar(IdentidadeTipoControladorFertil.ControladorFertilMotorEletrico, _ => { }, secoes);
+            maquina.Tabela.DefinirMicrocontrolador(Dosador, Microcontrolador);
+            maquina.Tabela.Adicionar(new SensorPosicaoPreciso { Identidade = Componente(10) });
+            maquina.Tabela.Adicionar(new ControladorMotorEletrico { Identidade = Componente(45) });
+
+            Assert.Equal(AvisosFertilMotorEletrico.Nenhum, await IniciarReconfigurando<AvisosFertilMotorEletrico>(maquina));
+            Assert.True((await maquina.Controlador(Identidade(IdentidadeTipoControladorFertil.ControladorFertilMotorEletrico))).Status);
+        }
+    }
+
+    [Fact]
+    public async Task Reconfigurar_sem_sensor_de_posicao_avisa_e_nao_inicia_o_controlador()
+    {
+        async Task<object> Iniciar<TAvisos>(IdentidadeTipoControladorFertil tipo)
+        {
+            var maquina = new Maquina();
+            maquina.Tabela.DefinirMicrocontrolador(Dosador, Microcontrolador);
+            var aviso = await IniciarReconfigurando<TAvisos>(maquina);
+            Assert.Null(await maquina.Servico.Repositorio.Restaurar(Identidade(tipo), default));
+            return aviso!;
+        }
+
+        Assert.Equal(AvisosFertilMotorPosicional.NaoFoiPossivelDefinirConfiguracao, await Iniciar<AvisosFertilMotorPosicional>(IdentidadeTipoControladorFertil.MotorPosicional));
+        Assert.Equal(AvisosFertilMotorHidraulico.DispositivoFaltaComponenteFisico, await Iniciar<AvisosFertilMotorHidraulico>(IdentidadeTipoControladorFertil.FertilMotorHidraulico));
+        Assert.Equal(AvisosFertilMotorEletrico.DispositivoControladoNaoEncontrado, await Iniciar<AvisosFertilMotorEletrico>(IdentidadeTipoControladorFertil.ControladorFertilMotorEletrico));
+        Assert.Equal(FabricaAvisoControladorFertilSimulado.ConfiguracaoPadrao, await Iniciar<AvisosFertilSimulado>(IdentidadeTipoControladorFertil.Simulado));
     }
 
     [Fact]

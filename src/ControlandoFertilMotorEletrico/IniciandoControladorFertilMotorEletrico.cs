@@ -93,7 +93,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
         // for reconfiguration. Otherwise the controller starts with whatever the check reported.
         if (!inicializado && request.Reconfigurar)
         {
-            inicializado = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync() || request.Reconfigurar;
+            inicializado = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
             if (!inicializado)
                 return AvisosFertilMotorEletrico.DispositivoControladoNaoEncontrado;
 
@@ -101,6 +101,8 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
             // controller starts.
             AvisosDispositivoControlando avisosAlteracao = await RepositorioDispositivoControlandoFertil.Alterar(bus, request.Solicitante, dispositivoControlando,
                 cancellationToken).NoSync();
+            if (avisosAlteracao != AvisosDispositivoControlando.Nenhum)
+                return (AvisosFertilMotorEletrico)avisosAlteracao;
         }
 
         // The controller is started even when the setup is incomplete. The `inicializado` flag is
@@ -208,12 +210,12 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
         if (!(cstControladorMotorEletrico.TryGetValue(out controladorMotor, out avisosControladorMotor) && controladorMotor.Length >= dispositivoControlando.Secoes.Count))
             return false;
 
-        // Section 0 is set to component 45 on the microcontroller of the last motor controller
-        // listed. An identity already at 45 is left alone, even if it is on another
-        // microcontroller.
-        if (
+        // Section 0, when there is one, is set to component 45 on the microcontroller of the last
+        // motor controller listed. An identity already at 45 is left alone, even if it is on
+        // another microcontroller.
+        if (dispositivoControlando.Secoes.Count > 0 && (
             dispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente == null || dispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente.Valor !=
-            45)
+            45))
             dispositivoControlando.Secoes[0].ComponenteTeorico0.IdentidadeComponente = new IdentidadeComponente(
                 controladorMotor[controladorMotor.Length - 1].Identidade.IdentidadeMicrocontrolador, 45);
 
@@ -234,11 +236,10 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
         }
 
 
-        // Controllers are tuned by position in the returned list, not through the section
-        // assignments made above.
-        await ConfigurarControladorMotor(controladorMotor[0], dispositivoControlando).NoSync();
-        await ConfigurarControladorMotor(controladorMotor[1], dispositivoControlando).NoSync();
-        await ConfigurarControladorMotor(controladorMotor[2], dispositivoControlando).NoSync();
+        // Up to the first three controllers in the returned list are tuned, not through the
+        // section assignments made above.
+        foreach (ControladorMotorEletrico controlador in controladorMotor.Take(3))
+            await ConfigurarControladorMotor(controlador, dispositivoControlando).NoSync();
 
 
         return true;
@@ -296,10 +297,9 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
 
         if (config)
         {
-            // The configure command targets component 45 on the controller's microcontroller,
-            // whatever the identity of the controller passed in.
+            // The configure command targets the controller passed in.
             ConfigurarControladorMotorEletrico configurar = new ConfigurarControladorMotorEletrico(dispositivoControlando.Identidade.IdentidadeDispositivo,
-                new IdentidadeComponente(controladorMotorEletrico.Identidade.IdentidadeMicrocontrolador, 45),
+                controladorMotorEletrico.Identidade,
                 controladorMotorEletrico.Configuracao);
             // The controller's reply warning is not checked. A failed configure does not stop
             // startup.

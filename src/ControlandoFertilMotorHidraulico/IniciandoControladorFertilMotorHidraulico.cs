@@ -97,7 +97,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                 // Detected components are written straight into the setup's fields, so the setup
                 // is changed in memory even before it is saved.
                 var reconfigurou = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
-                chegouConfiguracao = reconfigurou || request.Reconfigurar;
+                chegouConfiguracao = reconfigurou;
                 // The setup is saved with the new assignments before the control loop starts, so
                 // the loop and later start-ups see the same components.
                 if (chegouConfiguracao)
@@ -107,6 +107,8 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                                                                       dispositivoControlando,
                                                                                                       cancellationToken).NoSync();
                     avisosDispositivoControlando = cstDipositivoAlterado;
+                    if (avisosDispositivoControlando != AvisosDispositivoControlando.Nenhum)
+                        return (AvisosFertilMotorHidraulico)avisosDispositivoControlando!;
                 }
                 else
                     return AvisosFertilMotorHidraulico.DispositivoFaltaComponenteFisico;
@@ -220,7 +222,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                                                                                       .ObterTodosSensoresPosicao(solicitante, null),
                                                         cancellationToken).NoSync();
                 // Without any position sensor there is nothing to assign, and the method reports
-                // failure. This is the only path that returns false.
+                // failure.
                 if (!cstSensoresPosicao.TryGetValue(out var sensoresPosicao, out var avisosSensorPosicao) || sensoresPosicao.Length == 0)
                     return false;
                 // The first sensor in the returned order is taken, and any assignment made earlier
@@ -248,7 +250,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                     // Para liberar processador com o serviço de escrita de dados
                     await Task.Delay(1000, cancellationToken).NoSync();
                     if (countTemp++ > 3) 
-                        return true;
+                        return false;
                     continue;
                 }
                 // Sorting by identity value gives a stable section-to-drive pairing. Section 0

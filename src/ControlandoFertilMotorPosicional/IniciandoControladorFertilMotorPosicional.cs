@@ -64,9 +64,9 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
         bool mudancaNaConfiguracao = await ChegarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
         if (!mudancaNaConfiguracao && request.Reconfigurar)
         {
-            // This branch runs only when Reconfigurar is set, so the flag ends true and the
-            // controller is started as changed even when Configurar found nothing new.
-            mudancaNaConfiguracao = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync() || request.Reconfigurar;
+            // When Configurar finds no position sensor or motor controllers, the start stops here
+            // with a warning.
+            mudancaNaConfiguracao = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
 
             if (!mudancaNaConfiguracao)
                 return AvisosFertilMotorPosicional.NaoFoiPossivelDefinirConfiguracao;
@@ -74,6 +74,8 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
             // The changed setup is saved before the controller starts, so that the new assignments
             // are already persisted when it begins running.
             aviso = await RepositorioDispositivoControlandoFertil.Alterar(bus, request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+            if (aviso != AvisosDispositivoControlando.Nenhum)
+                return (AvisosFertilMotorPosicional)aviso;
         }
 
         // The specific controller is built from the type stored on the device identity, not from
@@ -166,11 +168,10 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
                 await Task.Delay(1000, cancellationToken).NoSync();
                 // The post-increment compares the old count, so the query runs up to five times
                 // with a one-second wait after each miss (about five seconds) before this gives
-                // up. At that point the position sensor is already assigned, and the caller still
-                // sees true.
+                // up and reports failure.
                 if (countTemp++ > 3)
                 {
-                    return true;
+                    return false;
                 }
 
                 continue;

@@ -56,15 +56,14 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                 AdaptadorControladorFertil.CriarModelo(request.Comando),
                 cancellationToken).NoSync();
 
-            // Only a successful save raises the event. The return value is the same whether or not
-            // the change was applied.
+            // Only a successful save raises the event. A failed save returns its warning.
             if (object.Equals(ret, AlteracaoRealizada.Corretamente))
             {
                 var evento = new ComandoControladorAlterado<ComandoFertilSimulado>(identidadeDispositivoControlando, request.Comando);
                 eventPublisher.Publish(evento);
             }
 
-            return AvisosControlador.NoticacoesControlador;
+            return object.Equals(ret, AlteracaoRealizada.Corretamente) ? AvisosControlador.NoticacoesControlador : ret.CriarAvisosControlador();
         }
     }
 }

@@ -58,14 +58,14 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                 cancellationToken).NoSync();
 
             // The event is published only when the save reports success. Every other result
-            // returns the same notice silently.
+            // returns the save's warning.
             if (object.Equals(ret, AlteracaoRealizada.Corretamente))
             {
                 var evento = new ComandoControladorAlterado<ComandoFertilSimuladoDoseReal>(identidadeDispositivoControlando, request.Comando);
                 eventPublisher.Publish(evento);
             }
 
-            return AvisosControlador.NoticacoesControlador;
+            return object.Equals(ret, AlteracaoRealizada.Corretamente) ? AvisosControlador.NoticacoesControlador : ret.CriarAvisosControlador();
         }
     }
 }

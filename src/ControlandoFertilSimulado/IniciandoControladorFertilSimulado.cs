@@ -27,6 +27,7 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresP
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloFrequencia;
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
+using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 using Solribex.Maquina.Mensagens.ModuloEmbarcado.Microcontroladores.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloFrequencia.ControladoresMotorEletrico.Dados;
@@ -164,18 +165,19 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             var configurouRecebido = await ConfigurarSimulado(request.Solicitante,
                                                               dispositivoControlando,
                                                               cancellationToken).NoSync();
-            // Because the enclosing branch only runs when Reconfigurar is true, this OR is always
-            // true here, so the ConfiguracaoPadrao return below is never reached from this path
-            // and the device is persisted even when ConfigurarSimulado returned false.
-            configurouAutomaticamente = configurouRecebido || request.Reconfigurar;
+            // When ConfigurarSimulado fails, ConfiguracaoPadrao is returned and nothing is
+            // persisted.
+            configurouAutomaticamente = configurouRecebido;
             if (!configurouAutomaticamente)
                return FabricaAvisoControladorFertilSimulado.ConfiguracaoPadrao;
 
-            await RepositorioDispositivoControlandoFertil.Alterar(
+            var avisosAlteracao = await RepositorioDispositivoControlandoFertil.Alterar(
                                        bus,
                                        request.Solicitante,
                                        dispositivoControlando,
                                        cancellationToken).NoSync();
+            if (avisosAlteracao != AvisosDispositivoControlando.Nenhum)
+               return avisosAlteracao;
          }
 
          // This runs after any reconfiguration so that every section's ComponenteTeorico0 is
