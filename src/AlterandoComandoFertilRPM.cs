@@ -138,9 +138,10 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
                 // key built from the request.
                 var evento = new ComandoControladorAlterado<ComandoFertilRPM>(controlador.DispositivoControlando.Identidade, request.Comando);
                 eventPublisher.Publish(evento);
+                return AvisosControlador.NoticacoesControlador;
             }
 
-            return object.Equals(ret, AlteracaoRealizada.Corretamente) ? AvisosControlador.NoticacoesControlador : ret.CriarAvisosControlador();
+            return ret.CriarAvisosControlador();
         }
     }
 }

@@ -61,9 +61,10 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             {
                 var evento = new ComandoControladorAlterado<ComandoFertilSimulado>(identidadeDispositivoControlando, request.Comando);
                 eventPublisher.Publish(evento);
+                return AvisosControlador.NoticacoesControlador;
             }
 
-            return object.Equals(ret, AlteracaoRealizada.Corretamente) ? AvisosControlador.NoticacoesControlador : ret.CriarAvisosControlador();
+            return ret.CriarAvisosControlador();
         }
     }
 }
