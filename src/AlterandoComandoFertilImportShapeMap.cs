@@ -26,10 +26,10 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
     /// publishes a change event only when the save reports success.
     /// </summary>
     internal sealed class AlterandoComandoFertilImportShapeMap : CommandHandler<AlterarComandoControlador<ComandoFertilImportShapeMap>, AvisosControlador> {
-        private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador;
+        private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador;
 
-        public AlterandoComandoFertilImportShapeMap(ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador) {
-            this.repositorioControlador = repositorioControlador;
+        public AlterandoComandoFertilImportShapeMap(ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador) {
+            this.servicoControlador = servicoControlador;
         }
 
         public async Task<AvisosControlador> Handle(AlterarComandoControlador<ComandoFertilImportShapeMap> request, EventPublisher eventPublisher, CancellationToken cancellationToken) {
@@ -38,7 +38,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
             // type yields no controller here.
             var identidadeDispositivo = new IdentidadeDispositivoControlando(request.IdentidadeDispositivo, new IdentidadeTipoControlador(Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.Fertil, (byte)request.Comando.IdentidadeTipoControlador));
 
-            Controlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> controlador = await repositorioControlador.Repositorio.Restaurar(identidadeDispositivo, cancellationToken).NoSync();
+            Controlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> controlador = await servicoControlador.Repositorio.Restaurar(identidadeDispositivo, cancellationToken).NoSync();
             // A missing controller ends the request with a warning before any adaptation or save
             // is attempted.
             if (controlador == null) return AvisosControlador.ErroNaoHaControladorParaOsIdentificadoresInformado;
@@ -100,7 +100,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
 
             // Only the event equal to a successful change leads to publishing; any other result
             // still returns no warning to the caller.
-            DomainEvent eventoAlteracaoRealizada = await repositorioControlador.AlterarComando(identidadeDispositivo, modelo, cancellationToken).NoSync();
+            DomainEvent eventoAlteracaoRealizada = await servicoControlador.AlterarComando(identidadeDispositivo, modelo, cancellationToken).NoSync();
             // The published event carries the restored controller's device identity and the
             // original imported command rather than the adapted model.
             if (object.Equals(eventoAlteracaoRealizada, AlteracaoRealizada.Corretamente)) eventPublisher.Publish(new ComandoControladorAlterado<ComandoFertilImportShapeMap>(controlador.DispositivoControlando.Identidade, request.Comando));

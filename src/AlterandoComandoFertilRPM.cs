@@ -27,11 +27,11 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
     internal sealed class AlterandoComandoFertilRpm
         : CommandHandler<AlterarComandoControlador<ComandoFertilRPM>, AvisosControlador>
     {
-        private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador;
+        private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador;
 
-        public AlterandoComandoFertilRpm(ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador)
+        public AlterandoComandoFertilRpm(ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador)
         {
-            this.repositorioControlador = repositorioControlador;
+            this.servicoControlador = servicoControlador;
         }
 
         public async Task<AvisosControlador> Handle(
@@ -48,7 +48,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
                     FabricaIdentidadeTipoAplicacao.Fertil,
                     (byte)request.Comando.IdentidadeTipoControlador));
 
-            var controlador = await this.repositorioControlador.Repositorio.Restaurar(
+            var controlador = await this.servicoControlador.Repositorio.Restaurar(
                 identidadeDispositivo,
                 cancellationToken).NoSync();
 
@@ -125,7 +125,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
                 return AvisosControlador.IdentidadeTipoControladorIncompativel;
             }
 
-            var ret = await this.repositorioControlador.AlterarComando(
+            var ret = await this.servicoControlador.AlterarComando(
                 identidadeDispositivo,
                 comandoAlterado,
                 cancellationToken).NoSync();

@@ -36,15 +36,15 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
     AvisosFertilMotorEletrico>
 {
     private readonly Bus bus;
-    private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador;
+    private readonly ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador;
 
     private readonly ServicoControladorEspecificoFabrica<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> fabricaControladorEspecifico;
 
     public IniciandoControladorFertilMotorEletrico(Bus bus,
         ServicoControladorEspecificoFabrica<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil>
-            fabricaControladorEspecifico, ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador)
+            fabricaControladorEspecifico, ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador)
     {
-        this.repositorioControlador = repositorioControlador;
+        this.servicoControlador = servicoControlador;
         this.bus = bus;
         this.fabricaControladorEspecifico = fabricaControladorEspecifico;
     }
@@ -107,7 +107,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
 
         // The controller is started even when the setup is incomplete. The `inicializado` flag is
         // passed so the controller knows which case applies.
-        DomainEvent eventoControlador = await repositorioControlador.Inicializar(request.Solicitante,
+        DomainEvent eventoControlador = await servicoControlador.Inicializar(request.Solicitante,
             dispositivoControlando, request.SessaoDoDispositivo,
             fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
             new Millisecond(100), inicializado, true, true, new Minute(5), new Second(1), false,

@@ -39,7 +39,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
         private const IdentidadeTipoControladorFertil IdentidadeTipoControlador = IdentidadeTipoControladorFertil.FertilMotorHidraulico;
         private readonly ServicoControlador
             <MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil>
-            repositorioControlador;
+            servicoControlador;
         private readonly Bus bus;
         private readonly ServicoControladorEspecificoFabrica
             <MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil>
@@ -50,9 +50,9 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                              fabricaControladorEspecifico,
                                                          ServicoControlador
                                                              <MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil>
-                                                             repositorioControlador)
+                                                             servicoControlador)
         {
-            this.repositorioControlador = repositorioControlador;
+            this.servicoControlador = servicoControlador;
             this.bus = bus;
             this.fabricaControladorEspecifico = fabricaControladorEspecifico;
         }
@@ -116,23 +116,23 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
             // The specific controller is built from the type stored in the setup, not from the
             // constant above. The configuration flag tells the initialisation whether the
             // components were confirmed.
-            var cstInicializacao = await repositorioControlador.Inicializar(request.Solicitante,
-                                                                            dispositivoControlando,
-                                                                            request.SessaoDoDispositivo,
-                                                                            fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador)!,
-                                                                            new Millisecond(100f),
-                                                                            chegouConfiguracao,
-                                                                            true,
-                                                                            true,
-                                                                            new Minute(1),
-                                                                            new Second(2),
-                                                                            false,
-                                                                            new Metre(0d),
-                                                                            new Millisecond(0),
-                                                                            false,
-                                                                            false,
-                                                                            0.98f,
-                                                                            cancellationToken).NoSync();
+            var cstInicializacao = await servicoControlador.Inicializar(request.Solicitante,
+                                                                        dispositivoControlando,
+                                                                        request.SessaoDoDispositivo,
+                                                                        fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador)!,
+                                                                        new Millisecond(100f),
+                                                                        chegouConfiguracao,
+                                                                        true,
+                                                                        true,
+                                                                        new Minute(1),
+                                                                        new Second(2),
+                                                                        false,
+                                                                        new Metre(0d),
+                                                                        new Millisecond(0),
+                                                                        false,
+                                                                        false,
+                                                                        0.98f,
+                                                                        cancellationToken).NoSync();
             // The result is turned into this controller's warning set through its domain event, so
             // callers always get the same warning type back.
             var evento = (DomainEvent)cstInicializacao!;

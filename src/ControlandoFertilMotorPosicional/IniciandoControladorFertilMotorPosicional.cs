@@ -35,7 +35,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
 
 sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
     ServicoControladorEspecificoFabrica<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> fabricaControladorEspecifico,
-    ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador)
+    ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador)
         : CommandHandler<IniciarControlador<AvisosFertilMotorPosicional>, AvisosFertilMotorPosicional>
 {
     const IdentidadeTipoControladorFertil IdentidadeTipoControlador = IdentidadeTipoControladorFertil.MotorPosicional; 
@@ -80,7 +80,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
 
         // The specific controller is built from the type stored on the device identity, not from
         // the constant above. Both are MotorPosicional when the device was loaded by that type.
-        DomainEvent resultado = await repositorioControlador.Inicializar(request.Solicitante, dispositivoControlando, request.SessaoDoDispositivo, fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
+        DomainEvent resultado = await servicoControlador.Inicializar(request.Solicitante, dispositivoControlando, request.SessaoDoDispositivo, fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
             new Millisecond(100.0f), mudancaNaConfiguracao, true, true, new Minute(1.0f), new Second(2.0f),
             false, new Metre(0.0), new Millisecond(0.0f),
             false, false, 0.98f, cancellationToken).NoSync();

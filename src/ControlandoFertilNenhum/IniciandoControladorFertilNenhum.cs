@@ -21,7 +21,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilNenh
 /// </summary>
 sealed class IniciandoControladorFertilNenhum(Bus bus,
     ServicoControladorEspecificoFabrica<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> fabricaControladorEspecifico,
-    ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> repositorioControlador)
+    ServicoControlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> servicoControlador)
         : CommandHandler<IniciarControlador<AvisosFertilNenhum>, AvisosFertilNenhum>
 {
     const IdentidadeTipoControladorFertil IdentidadeTipoControlador = IdentidadeTipoControladorFertil.Nenhum;
@@ -42,7 +42,7 @@ sealed class IniciandoControladorFertilNenhum(Bus bus,
                 return (AvisosFertilNenhum)aviso;
         }
 
-        DomainEvent resultado = await repositorioControlador.Inicializar(request.Solicitante, dispositivoControlando, request.SessaoDoDispositivo, fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
+        DomainEvent resultado = await servicoControlador.Inicializar(request.Solicitante, dispositivoControlando, request.SessaoDoDispositivo, fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
             new Millisecond(100.0f), true, true, true, new Minute(1.0f), new Second(2.0f),
             false, new Metre(0.0), new Millisecond(0.0f),
             false, false, 0.98f, cancellationToken).NoSync();

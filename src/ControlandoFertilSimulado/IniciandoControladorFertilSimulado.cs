@@ -51,7 +51,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
       ParametroTipoAplicacaoFertil,
       IndicadoresFertil,
       SensoresFertil,
-      ComandoFertil> repositorioControlador;
+      ComandoFertil> servicoControlador;
 
       private readonly ServicoControladorEspecificoFabrica<
       MetasSensorFertil,
@@ -79,9 +79,9 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
          ParametroTipoAplicacaoFertil,
          IndicadoresFertil,
          SensoresFertil,
-         ComandoFertil> repositorioControlador)
+         ComandoFertil> servicoControlador)
       {
-         this.repositorioControlador = repositorioControlador;
+         this.servicoControlador = servicoControlador;
          this.bus = bus;
          this.fabricaControladorEspecifico = fabricaControladorEspecifico;
       }
@@ -184,7 +184,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
          // already set when the motor drivers are pushed their tuning.
          await ConfiguracaoControladorSimuladoTamanhoMotor(dispositivoControlando).NoSync();
 
-         var domainEvent = await repositorioControlador.Inicializar(
+         var domainEvent = await servicoControlador.Inicializar(
             request.Solicitante,
             dispositivoControlando,
             request.SessaoDoDispositivo,
