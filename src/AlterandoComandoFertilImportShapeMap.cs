@@ -36,9 +36,9 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
             // The controller key joins the device identity with the fertilizer application type
             // and the requested controller type, so a device whose stored controller is of another
             // type yields no controller here.
-            var identidadeDispositivo = new IdentidadeDispositivoControlando(request.IdentidadeDispositivo, new IdentidadeTipoControlador(Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.Fertil, (byte)request.Comando.IdentidadeTipoControlador));
+            var identidadeDispositivoControlando = new IdentidadeDispositivoControlando(request.IdentidadeDispositivo, new IdentidadeTipoControlador(Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.Fertil, (byte)request.Comando.IdentidadeTipoControlador));
 
-            Controlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> controlador = await servicoControlador.Repositorio.Restaurar(identidadeDispositivo, cancellationToken).NoSync();
+            Controlador<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil, IndicadoresFertil, SensoresFertil, ComandoFertil> controlador = await servicoControlador.Repositorio.Restaurar(identidadeDispositivoControlando, cancellationToken).NoSync();
             // A missing controller ends the request with a warning before any adaptation or save
             // is attempted.
             if (controlador == null) return AvisosControlador.ErroNaoHaControladorParaOsIdentificadoresInformado;
@@ -100,7 +100,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil {
 
             // Only the event equal to a successful change leads to publishing; any other result
             // still returns no warning to the caller.
-            DomainEvent eventoAlteracaoRealizada = await servicoControlador.AlterarComando(identidadeDispositivo, modelo, cancellationToken).NoSync();
+            DomainEvent eventoAlteracaoRealizada = await servicoControlador.AlterarComando(identidadeDispositivoControlando, modelo, cancellationToken).NoSync();
             // The published event carries the restored controller's device identity and the
             // original imported command rather than the adapted model.
             if (object.Equals(eventoAlteracaoRealizada, AlteracaoRealizada.Corretamente)) eventPublisher.Publish(new ComandoControladorAlterado<ComandoFertilImportShapeMap>(controlador.DispositivoControlando.Identidade, request.Comando));

@@ -42,14 +42,14 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
             // The controller type comes from the request and is narrowed to a byte. The same key
             // is used to load the controller and later to save it, so both steps always address
             // the same record.
-            var identidadeDispositivo = new IdentidadeDispositivoControlando(
+            var identidadeDispositivoControlando = new IdentidadeDispositivoControlando(
                 request.IdentidadeDispositivo,
                 new IdentidadeTipoControlador(
                     FabricaIdentidadeTipoAplicacao.Fertil,
                     (byte)request.Comando.IdentidadeTipoControlador));
 
             var controlador = await this.servicoControlador.Repositorio.Restaurar(
-                identidadeDispositivo,
+                identidadeDispositivoControlando,
                 cancellationToken).NoSync();
 
             // A device with no controller of this type stops here, before any command is built or
@@ -126,7 +126,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil
             }
 
             var ret = await this.servicoControlador.AlterarComando(
-                identidadeDispositivo,
+                identidadeDispositivoControlando,
                 comandoAlterado,
                 cancellationToken).NoSync();
 

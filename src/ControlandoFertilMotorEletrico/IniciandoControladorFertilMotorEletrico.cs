@@ -87,14 +87,14 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
         // The check only reads the assigned components. It returns false on the first component
         // that is unassigned or not found. Along the way it may push tuning to section motors that
         // were found.
-        bool inicializado = await ChegarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+        bool chegouConfiguracao = await ChegarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
 
         // Automatic assignment runs only when the stored setup is incomplete and the caller asked
         // for reconfiguration. Otherwise the controller starts with whatever the check reported.
-        if (!inicializado && request.Reconfigurar)
+        if (!chegouConfiguracao && request.Reconfigurar)
         {
-            inicializado = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
-            if (!inicializado)
+            chegouConfiguracao = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+            if (!chegouConfiguracao)
                 return AvisosFertilMotorEletrico.DispositivoControladoNaoEncontrado;
 
             // The changed component assignments and default tuning are persisted before the
@@ -105,12 +105,12 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
                 return (AvisosFertilMotorEletrico)avisosAlteracao;
         }
 
-        // The controller is started even when the setup is incomplete. The `inicializado` flag is
-        // passed so the controller knows which case applies.
+        // The controller is started even when the setup is incomplete. The `chegouConfiguracao` flag
+        // is passed so the controller knows which case applies.
         DomainEvent eventoControlador = await servicoControlador.Inicializar(request.Solicitante,
             dispositivoControlando, request.SessaoDoDispositivo,
             fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
-            new Millisecond(100), inicializado, true, true, new Minute(5), new Second(1), false,
+            new Millisecond(100), chegouConfiguracao, true, true, new Minute(5), new Second(1), false,
             new Metre(0),
             new Millisecond(0), false, false, 1, cancellationToken).NoSync();
 

@@ -166,12 +166,12 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
             // Pressão no regulador de rotação
             if (dispositivoControlando.ComponenteTeorico1.IdentidadeComponente is not null)
             {
-                var sensorProfunidade = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresProfundidade.ObterSensorProfundidade(solicitante,
-                                                                                                                                                                      dispositivoControlando.ComponenteTeorico1.IdentidadeComponente,
-                                                                                                                                                                      true,
-                                                                                                                                                                      true),
-                                                       cancellationToken).NoSync();
-                if (!sensorProfunidade.TryGetValue(out var _, out var _))
+                var sensorProfundidade = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresProfundidade.ObterSensorProfundidade(solicitante,
+                                                                                                                                                                       dispositivoControlando.ComponenteTeorico1.IdentidadeComponente,
+                                                                                                                                                                       true,
+                                                                                                                                                                       true),
+                                                        cancellationToken).NoSync();
+                if (!sensorProfundidade.TryGetValue(out var _, out var _))
                     return false;
             }
             // Every section needs its own hydraulic motor drive and fertilizer sensor. One missing
@@ -181,20 +181,20 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
             {
                 // Motor hidráulico
                 if (secao.ComponenteTeorico0.IdentidadeComponente is null) return false;
-                var motorEletrico = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloFrequencia.ControladoresMotor.ObterControladorMotor(solicitante,
-                                                                                                                                                                   secao.ComponenteTeorico0.IdentidadeComponente,
-                                                                                                                                                                   true,
-                                                                                                                                                                   true),
-                                                  cancellationToken).NoSync();
-                if (!motorEletrico.TryGetValue(out var _, out var _))
+                var motorHidraulico = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloFrequencia.ControladoresMotor.ObterControladorMotor(solicitante,
+                                                                                                                                                                     secao.ComponenteTeorico0.IdentidadeComponente,
+                                                                                                                                                                     true,
+                                                                                                                                                                     true),
+                                                    cancellationToken).NoSync();
+                if (!motorHidraulico.TryGetValue(out var _, out var _))
                     return false;
                 // sensor de consumo de adubo
-                var sensorAtubo = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresAdubo.ObterSensorAdubo(solicitante,
+                var sensorAdubo = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloAnalogico.SensoresAdubo.ObterSensorAdubo(solicitante,
                                                                                                                                                    secao.ComponenteTeorico1.IdentidadeComponente,
                                                                                                                                                    true,
                                                                                                                                                    true),
                                                  cancellationToken).NoSync();
-                if (!sensorAtubo.TryGetValue(out var _, out var _))
+                if (!sensorAdubo.TryGetValue(out var _, out var _))
                     return false;
             }
             return true;
@@ -235,7 +235,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
             }
             // Pressão no regulador de rotação
             // Tentar cinco vezes porque pode haver sobrecarga nos processamentos internos
-            Int32 countTemp = 0;
+            Int32 tentativas = 0;
             while (true)
             {
                 var cstControladorMotorHidraulico = await bus.Send(new Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloFrequencia.ControladoresMotor
@@ -249,7 +249,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                 {
                     // Para liberar processador com o serviço de escrita de dados
                     await Task.Delay(1000, cancellationToken).NoSync();
-                    if (countTemp++ > 3) 
+                    if (tentativas++ > 3) 
                         return false;
                     continue;
                 }
@@ -270,7 +270,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                            cancellationToken).NoSync();
                 // The first pressure sensor after sorting is assigned. If the query fails or finds
                 // none, an earlier assignment is kept.
-                if (cstSensorProfundidade.TryGetValue(out var sensorProfundidades, out var avisossensorProfundidades)
+                if (cstSensorProfundidade.TryGetValue(out var sensorProfundidades, out var avisosSensorProfundidades)
                  && sensorProfundidades.Length > 0)
                 {
                     sensorProfundidades = sensorProfundidades.OrderBy(x => x.Identidade.Valor).ToArray();

@@ -61,14 +61,14 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
         // This is true only when every assigned component can be fetched: the position sensor
         // (plain or precise), the depth sensor if set, and each section's motor controller and
         // fertilizer sensor.
-        bool mudancaNaConfiguracao = await ChegarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
-        if (!mudancaNaConfiguracao && request.Reconfigurar)
+        bool chegouConfiguracao = await ChegarConfiguracao(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+        if (!chegouConfiguracao && request.Reconfigurar)
         {
             // When Configurar finds no position sensor or motor controllers, the start stops here
             // with a warning.
-            mudancaNaConfiguracao = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
+            chegouConfiguracao = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
 
-            if (!mudancaNaConfiguracao)
+            if (!chegouConfiguracao)
                 return AvisosFertilMotorPosicional.NaoFoiPossivelDefinirConfiguracao;
 
             // The changed setup is saved before the controller starts, so that the new assignments
@@ -81,7 +81,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
         // The specific controller is built from the type stored on the device identity, not from
         // the constant above. Both are MotorPosicional when the device was loaded by that type.
         DomainEvent resultado = await servicoControlador.Inicializar(request.Solicitante, dispositivoControlando, request.SessaoDoDispositivo, fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
-            new Millisecond(100.0f), mudancaNaConfiguracao, true, true, new Minute(1.0f), new Second(2.0f),
+            new Millisecond(100.0f), chegouConfiguracao, true, true, new Minute(1.0f), new Second(2.0f),
             false, new Metre(0.0), new Millisecond(0.0f),
             false, false, 0.98f, cancellationToken).NoSync();
 
@@ -110,8 +110,8 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
         // does not fail the check.
         if (dispositivoControlando.ComponenteTeorico1.IdentidadeComponente != null)
         {
-            var sensorProfunidade = await bus.Send(new ObterSensorProfundidade(solicitante, dispositivoControlando.ComponenteTeorico1.IdentidadeComponente, true, true), cancellationToken).NoSync();
-            if (!sensorProfunidade.TryGetValue(out SensorProfundidade? _, out AvisosSensorProfundidade? _))
+            var sensorProfundidade = await bus.Send(new ObterSensorProfundidade(solicitante, dispositivoControlando.ComponenteTeorico1.IdentidadeComponente, true, true), cancellationToken).NoSync();
+            if (!sensorProfundidade.TryGetValue(out SensorProfundidade? _, out AvisosSensorProfundidade? _))
                 return false;
         }
 
@@ -125,8 +125,8 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
             if (!motorEletrico.TryGetValue(out ControladorMotorPosicional? _, out AvisosControladorMotorPosicional? _))
                 return false;
 
-            var sensorAtubo = await bus.Send(new ObterSensorAdubo(solicitante, secao.ComponenteTeorico1.IdentidadeComponente, true, true), cancellationToken).NoSync();
-            if (!sensorAtubo.TryGetValue(out SensorAdubo? _, out AvisosSensorAdubo? _))
+            var sensorAdubo = await bus.Send(new ObterSensorAdubo(solicitante, secao.ComponenteTeorico1.IdentidadeComponente, true, true), cancellationToken).NoSync();
+            if (!sensorAdubo.TryGetValue(out SensorAdubo? _, out AvisosSensorAdubo? _))
                 return false;
         }
         return true;
@@ -156,7 +156,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
             dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensoresPosicaoPreciso[0].Identidade;
         }
 
-        int countTemp = 0;
+        int tentativas = 0;
         while (true)
         {
             Result<ControladorMotorPosicional[], AvisosControladorMotorPosicional> cstControladorMotorPosicional = await bus.Send(new ObterTodosControladoresMotorPosicional(solicitante, null), cancellationToken).NoSync();
@@ -169,7 +169,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
                 // The post-increment compares the old count, so the query runs up to five times
                 // with a one-second wait after each miss (about five seconds) before this gives
                 // up and reports failure.
-                if (countTemp++ > 3)
+                if (tentativas++ > 3)
                 {
                     return false;
                 }

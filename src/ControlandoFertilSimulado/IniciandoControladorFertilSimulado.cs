@@ -241,21 +241,21 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
          else if (dispositivoControlando.Parametros.TamanhoDoMotorP1 == EnumTamanhoDoMotor.Grande_Partida_Assistida_Dupla)
             dispositivoControlando.Parametros.AberturaInicialValvulaP1 = new Percent(44);
 
-         foreach (var secoes in dispositivoControlando.Secoes)
+         foreach (var secao in dispositivoControlando.Secoes)
          {
             // The loop stops at the first section without a motor driver, so later sections are
             // skipped even if they have one.
-            if (secoes.ComponenteTeorico0.IdentidadeComponente == null)
+            if (secao.ComponenteTeorico0.IdentidadeComponente == null)
                break;
-            var alterar =
+            var motorEletrico =
                await bus.Send(
                   new ObterControladorMotorEletrico(
                      dispositivoControlando.Identidade.IdentidadeDispositivo,
-                     secoes.ComponenteTeorico0.IdentidadeComponente,
+                     secao.ComponenteTeorico0.IdentidadeComponente,
                      toCreateIfNotExists: false)).NoSync();
             // If a driver cannot be fetched, that section is skipped silently and its notices are
             // discarded.
-            if (alterar.TryGetValue(out var controladorMotor, out var av))
+            if (motorEletrico.TryGetValue(out var controladorMotor, out var av))
             {
                // Each value falls back to the driver's current setting when the parameter is null,
                // so only the parameters that are set overwrite the driver configuration.
@@ -377,18 +377,18 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente = sensoresPosicao[0].Identidade;
          }
 
-         var cstSensorProfunidade =
+         var cstSensorProfundidade =
             await bus.Send(
                new ObterTodosSensoresProfundidade(
                   solicitante,
                   identidadeMicrocontrolador),
                cancellationToken).NoSync();
-         if (cstSensorProfunidade.TryGetValue(out var sensorProfundidade, out var _)
+         if (cstSensorProfundidade.TryGetValue(out var sensorProfundidade, out var _)
              && sensorProfundidade.Length != 0)
             dispositivoControlando.ComponenteTeorico1.IdentidadeComponente =
                sensorProfundidade[0].Identidade;
 
-         var cstControladorSimulado =
+         var cstControladorMotor =
             await bus.Send(
                new ObterTodosControladoresMotor(
                   solicitante,
@@ -396,7 +396,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                cancellationToken).NoSync();
          // There must be at least one motor driver per section; otherwise nothing is assigned to
          // the sections, although the position and depth sensors set above stay assigned.
-         if (!cstControladorSimulado.TryGetValue(out var controladorMotor, out var _) ||
+         if (!cstControladorMotor.TryGetValue(out var controladorMotor, out var _) ||
              controladorMotor.Length < dispositivoControlando.Secoes.Count)
             return false;
 
