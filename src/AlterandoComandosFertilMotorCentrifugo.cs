@@ -76,7 +76,7 @@ internal sealed class AlterandoComandoFertilVolume : CommandHandler<ComandoFerti
         else
         {
             // Secao is one-based here: Secao 1 reads Secoes[0].
-            byte secao = (byte)((int)request.Secao - 1);
+            byte secao = (byte)(request.Secao - 1);
             // A section number past the configured sections is rejected before any indexing.
             if (secao >= controlador.DispositivoControlando.Secoes.Count) return AvisosControlador.ControladorInvalido;
             calib = controlador.DispositivoControlando.Secoes[secao].Parametros.CalibracaoProdutoUm;
@@ -127,8 +127,8 @@ internal sealed class ObtendoTabelaDoseMinimaMaxima : QueryHandler<ObterTabelaDo
         float velocidade = Mathematics.Model.Dimensions.Speed.Conversion.ToMetrePerSecond(request.Velocidade).Value;
         // Example: rpmMax 10, calibration 2, speed 5 m/s, width 10 gives 10*2*10000/(5*10*60) =
         // 66.67; with rpmMin 1 the minimum is 6.67.
-        float doseMax = rpmMax * calibracao * 10000 / (velocidade * (float)largura * 60);
-        float doseMin = rpmMin * calibracao * 10000 / (velocidade * (float)largura * 60);
+        float doseMax = rpmMax * calibracao * 10000 / (velocidade * largura * 60);
+        float doseMin = rpmMin * calibracao * 10000 / (velocidade * largura * 60);
         // Both ends are inclusive, so a dose exactly equal to either limit counts as reachable.
         return new TabelaDoseMinimaMaxima(request.Velocidade, rpmMax, doseMax, rpmMin, doseMin, request.Dose.Value >= doseMin && request.Dose.Value <= doseMax);
     }

@@ -262,7 +262,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
             // revolution. The caller then persists them.
             dispositivoControlando.Parametros.ProporcionalP1 = 7;
             dispositivoControlando.Parametros.IntegralP1 = 4;
-            dispositivoControlando.Parametros.DerivativaP1 = (float)0.5;
+            dispositivoControlando.Parametros.DerivativaP1 = 0.5f;
             dispositivoControlando.Parametros.QuantidadePulsosPorVoltaP1 = 8;
         }
 
@@ -303,7 +303,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
                 controladorMotorEletrico.Configuracao);
             // The controller's reply warning is not checked. A failed configure does not stop
             // startup.
-            AvisosControladorMotorEletrico aviso = await bus.Send((Command<AvisosControladorMotorEletrico>)configurar).NoSync();
+            AvisosControladorMotorEletrico aviso = await bus.Send(configurar).NoSync();
         }
 
         return dispositivoControlando;

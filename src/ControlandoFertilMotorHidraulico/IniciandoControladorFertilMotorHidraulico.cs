@@ -77,7 +77,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                 // The applying-side device must exist or be created before the controlling device
                 // can be created for the same identity. Its value is not used, only its success.
                 if (!cstDispositivoAplicando.TryGetValue(out _, out var avisosDispositivoAplicando))
-                    return (AvisosFertilMotorHidraulico)avisosDispositivoAplicando!;
+                    return (AvisosFertilMotorHidraulico)avisosDispositivoAplicando;
                 // Creates the controlling setup for this controller type with a single length
                 // entry of 3 m. Any warning from this step ends the start-up.
                 cstDispositivoControlando = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(bus,
@@ -87,7 +87,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                                                                             new Metre[] { new Metre(3d) },
                                                                                                             cancellationToken).NoSync();
                 if (!cstDispositivoControlando.TryGetValue(out dispositivoControlando, out avisosDispositivoControlando))
-                    return (AvisosFertilMotorHidraulico)avisosDispositivoControlando!;
+                    return (AvisosFertilMotorHidraulico)avisosDispositivoControlando;
             }
             // False means some component referenced by the setup is unassigned or not found on the
             // bus. Components are only reassigned when the request asks for reconfiguration.
@@ -108,7 +108,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                                                                       cancellationToken).NoSync();
                     avisosDispositivoControlando = cstDipositivoAlterado;
                     if (avisosDispositivoControlando != AvisosDispositivoControlando.Nenhum)
-                        return (AvisosFertilMotorHidraulico)avisosDispositivoControlando!;
+                        return (AvisosFertilMotorHidraulico)avisosDispositivoControlando;
                 }
                 else
                     return AvisosFertilMotorHidraulico.DispositivoFaltaComponenteFisico;
@@ -119,7 +119,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
             var cstInicializacao = await servicoControlador.Inicializar(request.Solicitante,
                                                                         dispositivoControlando,
                                                                         request.SessaoDoDispositivo,
-                                                                        fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador)!,
+                                                                        fabricaControladorEspecifico.Criar(dispositivoControlando.Identidade.IdentidadeTipoControlador),
                                                                         new Millisecond(100f),
                                                                         chegouConfiguracao,
                                                                         true,
