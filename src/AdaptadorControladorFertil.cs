@@ -177,8 +177,7 @@ public static class AdaptadorControladorFertil
     {
         // The simulated speed is read from the message and converted to int before the model
         // command is built. The three doses are passed through unchanged.
-        var velocidade = (int)dado.VelocidadeSimulada.Value;
-        return ComandoFertil.VelocidadeSimulada(velocidade, dado.Dose1, dado.Dose2, dado.Dose3);
+        return ComandoFertil.VelocidadeSimulada((int)dado.VelocidadeSimulada.Value, dado.Dose1, dado.Dose2, dado.Dose3);
     }
 
     /// <summary>

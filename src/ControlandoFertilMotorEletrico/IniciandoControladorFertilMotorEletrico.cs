@@ -114,10 +114,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
             new Metre(0),
             new Millisecond(0), false, false, 1, cancellationToken).NoSync();
 
-        AvisosControlador aviso = AdaptadorControlador.CriarAvisosControlador(eventoControlador);
-
-
-        return (AvisosFertilMotorEletrico)aviso;
+        return (AvisosFertilMotorEletrico)AdaptadorControlador.CriarAvisosControlador(eventoControlador);
     }
 
     /// <summary>
@@ -137,20 +134,14 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
         Result<SensorPosicao, AvisosSensorPosicao>
             sensorPosicao = await bus.Send(new ObterSensorPosicao(solicitante, dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente, false, false), cancellationToken).NoSync();
 
-        SensorPosicao? sensorDistancia;
-        AvisosSensorPosicao? avisosSensorDistancia;
-
-        if (!sensorPosicao.TryGetValue(out sensorDistancia, out avisosSensorDistancia))
+        if (!sensorPosicao.TryGetValue(out _, out _))
         {
             Result<SensorPosicaoPreciso, AvisosSensorPosicaoPreciso>
                 sensorPosicaoPreciso = await bus.Send(
                     new ObterSensorPosicaoPreciso(solicitante, dispositivoControlando.ComponenteTeoricoSensorPosicao.IdentidadeComponente, false, false),
                     cancellationToken).NoSync();
 
-            SensorPosicaoPreciso? sensorDistanciaPesado;
-            AvisosSensorPosicaoPreciso? avisosSensorDistanciaPesado;
-
-            if (sensorPosicaoPreciso.TryGetValue(out sensorDistanciaPesado, out avisosSensorDistanciaPesado) == false)
+            if (sensorPosicaoPreciso.TryGetValue(out _, out _) == false)
                 return false;
         }
 
@@ -303,7 +294,7 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
                 controladorMotorEletrico.Configuracao);
             // The controller's reply warning is not checked. A failed configure does not stop
             // startup.
-            AvisosControladorMotorEletrico aviso = await bus.Send(configurar).NoSync();
+            await bus.Send(configurar).NoSync();
         }
 
         return dispositivoControlando;

@@ -96,17 +96,15 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
             {
                 // Detected components are written straight into the setup's fields, so the setup
                 // is changed in memory even before it is saved.
-                var reconfigurou = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
-                chegouConfiguracao = reconfigurou;
+                chegouConfiguracao = await Configurar(request.Solicitante, dispositivoControlando, cancellationToken).NoSync();
                 // The setup is saved with the new assignments before the control loop starts, so
                 // the loop and later start-ups see the same components.
                 if (chegouConfiguracao)
                 {
-                    var cstDipositivoAlterado = await RepositorioDispositivoControlandoFertil.Alterar(bus,
-                                                                                                      request.Solicitante,
-                                                                                                      dispositivoControlando,
-                                                                                                      cancellationToken).NoSync();
-                    avisosDispositivoControlando = cstDipositivoAlterado;
+                    avisosDispositivoControlando = await RepositorioDispositivoControlandoFertil.Alterar(bus,
+                                                                                                         request.Solicitante,
+                                                                                                         dispositivoControlando,
+                                                                                                         cancellationToken).NoSync();
                     if (avisosDispositivoControlando != AvisosDispositivoControlando.Nenhum)
                         return (AvisosFertilMotorHidraulico)avisosDispositivoControlando;
                 }
@@ -135,8 +133,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                                         cancellationToken).NoSync();
             // The result is turned into this controller's warning set through its domain event, so
             // callers always get the same warning type back.
-            var evento = (DomainEvent)cstInicializacao!;
-            return (AvisosFertilMotorHidraulico)AdaptadorControlador.CriarAvisosControlador(evento);
+            return (AvisosFertilMotorHidraulico)AdaptadorControlador.CriarAvisosControlador(cstInicializacao);
         }
         /// <summary>
         /// Existe a configuração? Se existe o componente físico correspondente referenciado na configuração? 

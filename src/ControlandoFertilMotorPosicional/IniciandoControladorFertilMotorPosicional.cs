@@ -85,8 +85,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
             false, new Metre(0.0), new Millisecond(0.0f),
             false, false, 0.98f, cancellationToken).NoSync();
 
-        AvisosControlador avisoControlador = AdaptadorControlador.CriarAvisosControlador(resultado);
-        return (AvisosFertilMotorPosicional)avisoControlador;
+        return (AvisosFertilMotorPosicional)AdaptadorControlador.CriarAvisosControlador(resultado);
     }
 
     /// <summary>

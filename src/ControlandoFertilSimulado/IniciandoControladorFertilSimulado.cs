@@ -162,12 +162,11 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
          // result as the auto-configured flag.
          if(configurouAutomaticamente == false && request.Reconfigurar == true)
          {
-            var configurouRecebido = await ConfigurarSimulado(request.Solicitante,
-                                                              dispositivoControlando,
-                                                              cancellationToken).NoSync();
+            configurouAutomaticamente = await ConfigurarSimulado(request.Solicitante,
+                                                                 dispositivoControlando,
+                                                                 cancellationToken).NoSync();
             // When ConfigurarSimulado fails, ConfiguracaoPadrao is returned and nothing is
             // persisted.
-            configurouAutomaticamente = configurouRecebido;
             if (!configurouAutomaticamente)
                return FabricaAvisoControladorFertilSimulado.ConfiguracaoPadrao;
 
@@ -255,7 +254,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                      toCreateIfNotExists: false)).NoSync();
             // If a driver cannot be fetched, that section is skipped silently and its notices are
             // discarded.
-            if (motorEletrico.TryGetValue(out var controladorMotor, out var av))
+            if (motorEletrico.TryGetValue(out var controladorMotor, out _))
             {
                // Each value falls back to the driver's current setting when the parameter is null,
                // so only the parameters that are set overwrite the driver configuration.
@@ -475,8 +474,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             if (adicionar != AvisosComponenteSimulado.ComandoExecutado)
                return false;
 
-            var identidade = FabricaIdentidadeComponente.IdetidadeComponente(controladorMotor);
-            dispositivoControlando.Secoes[i].ComponenteTeorico0.IdentidadeComponente = identidade;
+            dispositivoControlando.Secoes[i].ComponenteTeorico0.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(controladorMotor);
          }
 
          return true;
