@@ -461,10 +461,10 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
 
          for (int i = 0; i < dispositivoControlando.Secoes.Count; i++)
          {
-            // Simulated motor drivers are addressed by casting i + 52 to the enum, so section 0
-            // gets value 52, section 1 gets 53, and so on; the sections must map onto consecutive
-            // enum members starting at 52.
-            FabricaIdentidadeComponente.ControladorMotorEletricoSimulado controladorMotor = (FabricaIdentidadeComponente.ControladorMotorEletricoSimulado)(i + 52);
+            // Simulated motor drivers are counted on from Secao1, so section 0 gets Secao1,
+            // section 1 the next member, and so on; the sections must map onto consecutive enum
+            // members starting at Secao1.
+            FabricaIdentidadeComponente.ControladorMotorEletricoSimulado controladorMotor = FabricaIdentidadeComponente.ControladorMotorEletricoSimulado.Secao1 + (byte)i;
             var adicionar =
                await bus.Send(
                   new AlterarControladorMotorEletricoManual(solicitante, true, controladorMotor, new StatusControladorMotorEletrico()),
