@@ -103,7 +103,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                IdentidadeTipoControlador,
                cancellationToken).NoSync();
          if (!cstDispositivoControlando.TryGetValue(out var dispositivoControlando,
-                                                    out var av))
+                                                    out var avisosDispositivoControlando))
          {
             var cstAplicacao =
                await RepositorioDispositivoAplicandoFertil.ObterOuInicializar(
@@ -128,8 +128,8 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                      new Metre(3),
                   },
                   cancellationToken).NoSync();
-            if (!cstDispositivoControlandoNovo.TryGetValue(out dispositivoControlando, out av))
-               return av;
+            if (!cstDispositivoControlandoNovo.TryGetValue(out dispositivoControlando, out avisosDispositivoControlando))
+               return avisosDispositivoControlando;
          }
 
          // A loaded device with more than five sections is replaced by one built with three 3 m
@@ -149,8 +149,8 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                      new Metre(3)
                   },
                   cancellationToken).NoSync();
-            if (!cstDispositivoControlandoNovo.TryGetValue(out dispositivoControlando, out av))
-               return av;
+            if (!cstDispositivoControlandoNovo.TryGetValue(out dispositivoControlando, out avisosDispositivoControlando))
+               return avisosDispositivoControlando;
          }
 
          var configurouAutomaticamente = await ChegarConfiguracao(request.Solicitante,
@@ -465,13 +465,13 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
             // section 1 the next member, and so on; the sections must map onto consecutive enum
             // members starting at Secao1.
             FabricaIdentidadeComponente.ControladorMotorEletricoSimulado controladorMotor = FabricaIdentidadeComponente.ControladorMotorEletricoSimulado.Secao1 + (byte)i;
-            var adicionar =
+            var avisoAdicao =
                await bus.Send(
                   new AlterarControladorMotorEletricoManual(solicitante, true, controladorMotor, new StatusControladorMotorEletrico()),
                   cancellationToken).NoSync();
             // Any notice other than ComandoExecutado stops the loop and returns false, and
             // sections already assigned keep their new motor identity on the in-memory device.
-            if (adicionar != AvisosComponenteSimulado.ComandoExecutado)
+            if (avisoAdicao != AvisosComponenteSimulado.ComandoExecutado)
                return false;
 
             dispositivoControlando.Secoes[i].ComponenteTeorico0.IdentidadeComponente = FabricaIdentidadeComponente.IdetidadeComponente(controladorMotor);
