@@ -67,13 +67,11 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
             Result<DispositivoAplicando<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil>, AvisosDispositivoAplicando>
                 cstDispositivoAplicando = await RepositorioDispositivoAplicandoFertil.ObterOuInicializar(bus, request.Solicitante, request.IdentidadeDispositivo, cancellationToken).NoSync();
 
-            DispositivoAplicando<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil>? dispositivoAplicando;
-
             AvisosDispositivoAplicando? avisosDispositivoAplicando;
 
             // Any failure to obtain the applying device ends startup and returns its warning cast
             // to the electric-motor warning type.
-            if (cstDispositivoAplicando.TryGetValue(out dispositivoAplicando, out avisosDispositivoAplicando) == false)
+            if (cstDispositivoAplicando.TryGetValue(out _, out avisosDispositivoAplicando) == false)
                 return (AvisosFertilMotorEletrico)avisosDispositivoAplicando;
 
             // A new controlling device is created with a single width of 3 metres.
@@ -159,9 +157,8 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
                 motorEletrico = await bus.Send(new ObterControladorMotorEletrico(solicitante, secao.ComponenteTeorico0.IdentidadeComponente, true, true), cancellationToken).NoSync();
 
             ControladorMotorEletrico? controladorMotor;
-            AvisosControladorMotorEletrico? avisosControladorMotor;
 
-            if (motorEletrico.TryGetValue(out controladorMotor, out avisosControladorMotor))
+            if (motorEletrico.TryGetValue(out controladorMotor, out _))
                 await ConfigurarControladorMotor(controladorMotor, dispositivoControlando).NoSync();
             else
                 return false;
@@ -184,9 +181,8 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
             await bus.Send(new ObterTodosSensoresPosicaoPreciso(solicitante, identidadeMicrocontrolador), cancellationToken).NoSync();
 
         SensorPosicaoPreciso[]? sensoresPosicaoPreciso;
-        AvisosSensorPosicaoPreciso? avisosSensoresPosicaoPreciso;
 
-        if (!cstSensoresPosicaoPreciso.TryGetValue(out sensoresPosicaoPreciso, out avisosSensoresPosicaoPreciso) || sensoresPosicaoPreciso.Length == 0)
+        if (!cstSensoresPosicaoPreciso.TryGetValue(out sensoresPosicaoPreciso, out _) || sensoresPosicaoPreciso.Length == 0)
             return false;
 
         // When several precise sensors exist, the first one reported is taken.
@@ -196,9 +192,8 @@ internal sealed class IniciandoControladorFertilMotorEletrico : CommandHandler<I
             await bus.Send(new ObterTodosControladoresMotorEletrico(solicitante, identidadeMicrocontrolador), cancellationToken).NoSync();
 
         ControladorMotorEletrico[]? controladorMotor;
-        AvisosControladorMotorEletrico? avisosControladorMotor;
 
-        if (!(cstControladorMotorEletrico.TryGetValue(out controladorMotor, out avisosControladorMotor) && controladorMotor.Length >= dispositivoControlando.Secoes.Count))
+        if (!(cstControladorMotorEletrico.TryGetValue(out controladorMotor, out _) && controladorMotor.Length >= dispositivoControlando.Secoes.Count))
             return false;
 
         // Section 0, when there is one, is set to component 45 on the microcontroller of the last

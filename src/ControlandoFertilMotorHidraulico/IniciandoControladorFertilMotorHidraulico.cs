@@ -211,7 +211,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                            cancellationToken).NoSync();
             // A precise position sensor on this microcontroller is preferred. The basic sensors
             // are consulted only when the precise query fails or returns nothing.
-            if (!cstSensoresPosicaoPreciso.TryGetValue(out var sensoresPosicaoPreciso, out var avisosSensorPosicaoPreciso)
+            if (!cstSensoresPosicaoPreciso.TryGetValue(out var sensoresPosicaoPreciso, out _)
              || sensoresPosicaoPreciso.Length == 0)
             {
                 // Caixa de posição
@@ -220,7 +220,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                         cancellationToken).NoSync();
                 // Without any position sensor there is nothing to assign, and the method reports
                 // failure.
-                if (!cstSensoresPosicao.TryGetValue(out var sensoresPosicao, out var avisosSensorPosicao) || sensoresPosicao.Length == 0)
+                if (!cstSensoresPosicao.TryGetValue(out var sensoresPosicao, out _) || sensoresPosicao.Length == 0)
                     return false;
                 // The first sensor in the returned order is taken, and any assignment made earlier
                 // is replaced.
@@ -241,7 +241,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                 // A query is treated as failed unless it returns at least one motor drive per
                 // section. Fewer drives than sections leads to another wait rather than a partial
                 // assignment.
-                if (!cstControladorMotorHidraulico.TryGetValue(out var controladorMotor, out var avisosControladorMotor)
+                if (!cstControladorMotorHidraulico.TryGetValue(out var controladorMotor, out _)
                  || controladorMotor.Length < dispositivoControlando.Secoes.Count)
                 {
                     // Para liberar processador com o serviço de escrita de dados
@@ -267,7 +267,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                                                            cancellationToken).NoSync();
                 // The first pressure sensor after sorting is assigned. If the query fails or finds
                 // none, an earlier assignment is kept.
-                if (cstSensorProfundidade.TryGetValue(out var sensorProfundidades, out var avisosSensorProfundidades)
+                if (cstSensorProfundidade.TryGetValue(out var sensorProfundidades, out _)
                  && sensorProfundidades.Length > 0)
                 {
                     sensorProfundidades = sensorProfundidades.OrderBy(x => x.Identidade.Valor).ToArray();
@@ -280,7 +280,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilMoto
                 // A failed fertilizer-sensor query leaves the sections' sensors untouched, but the
                 // motor and pressure assignments made above are kept and the method still returns
                 // true.
-                if (!cstSensorAdubo.TryGetValue(out var sensorAdubo, out var avisosSensorAdubo))
+                if (!cstSensorAdubo.TryGetValue(out var sensorAdubo, out _))
                     break;
                 // Fertilizer sensors are paired to sections by ascending identity, the same way as
                 // the motor drives.

@@ -49,7 +49,7 @@ sealed class IniciandoControladorFertilMotorPosicional(Bus bus,
             // created only after that. If either step fails, its warning is returned as the
             // handler's result.
             Result<DispositivoAplicando<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil>, AvisosDispositivoAplicando> cstDispositivoAplicando = await RepositorioDispositivoAplicandoFertil.ObterOuInicializar(bus, request.Solicitante, request.IdentidadeDispositivo, cancellationToken).NoSync();
-            if (!cstDispositivoAplicando.TryGetValue(out DispositivoAplicando<MetasSensorFertil, MetasAlarmeFertil, MetasIndicadorFertil, ParametroTipoAplicacaoFertil>? dispositivoAplicando, out var avisoAplicacao))
+            if (!cstDispositivoAplicando.TryGetValue(out _, out var avisoAplicacao))
                 return (AvisosFertilMotorPosicional)avisoAplicacao;
 
             // A newly created controlling device starts with a width of 3 metres.

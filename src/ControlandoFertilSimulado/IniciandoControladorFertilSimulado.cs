@@ -111,7 +111,7 @@ namespace Solribex.Maquina.Controladores.CasosDeUso.Fertil.ControlandoFertilSimu
                   request.Solicitante,
                   request.IdentidadeDispositivo,
                   cancellationToken).NoSync();
-            if (!cstAplicacao.TryGetValue(out var dispositivoAplicando, out var avisosDispositivoAplicando))
+            if (!cstAplicacao.TryGetValue(out _, out var avisosDispositivoAplicando))
                return avisosDispositivoAplicando;
 
             // No controlled device exists yet, so one is created with a single 3 m section after
